@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using Mafi;
 using Mafi.Base.Prototypes.Machines.PowerGenerators;
+using Mafi.Core;
 using Mafi.Core.Entities;
 using Mafi.Core.Environment;
 using Mafi.Core.Game;
@@ -35,10 +37,22 @@ namespace MyPowerMOD.Tests
       return mod;
     }
 
-    internal static ElectricityGeneratorFromProduct Generator(ProtosDb protosDb, int fuel = 1000)
+    internal static ElectricityGeneratorFromProduct Generator(ElectricityGeneratorFromProductProto proto)
     {
-      var proto = protosDb.Get<ElectricityGeneratorFromProductProto>(HybridId);
-      return new ElectricityGeneratorFromProduct(new EntityId(++s_nextId), proto) { Fuel = fuel };
+      return new ElectricityGeneratorFromProduct(new EntityId(++s_nextId), proto) { Fuel = 1000 };
+    }
+
+    internal static ElectricityGeneratorFromProduct Generator(ProtosDb protosDb)
+    {
+      return Generator(protosDb.Get<ElectricityGeneratorFromProductProto>(HybridId));
+    }
+
+    /// <summary>One tick as the game runs it: the rain, then the maximum, then generation.</summary>
+    internal static Electricity Tick(ElectricityGeneratorFromProduct generator, int rainPercent, int freeCapacity = 150)
+    {
+      Weather.RainIntensity = Percent.FromRatio(rainPercent, 100);
+      Electricity max = generator.GetCurrentMaxGeneration(out bool canGenerate);
+      return canGenerate ? generator.GenerateAsMuchAs(new Electricity(freeCapacity), max) : Electricity.Zero;
     }
 
     internal static string TempDir()
