@@ -100,6 +100,7 @@ namespace MyPowerMOD
               CachedDeployController = bundle.LoadAsset<RuntimeAnimatorController>("DeployTrigger");
               CachedRetractController = bundle.LoadAsset<RuntimeAnimatorController>("RetractTrigger");
             }
+            bundle.Unload(false);
           }
         }
       }
@@ -186,9 +187,9 @@ namespace MyPowerMOD
     }
 
     /// <summary>
-    /// In solar mode this replaces fuel burning. It returns all the free capacity it is offered and
-    /// reports it as a fuel-usage percent of the solar output; for example, 50 free against 200
-    /// solar gives 25%.
+    /// In solar mode this replaces fuel burning. It returns the free capacity it is offered, up to
+    /// the solar output, and reports it as a fuel-usage percent of the solar output; for example, 50
+    /// free against 200 solar gives 25%.
     /// </summary>
     private static bool Prefix_GenerateAsMuchAs(
       ElectricityGeneratorFromProduct __instance, Electricity freeCapacity,
@@ -197,6 +198,7 @@ namespace MyPowerMOD
       if (!IsTargetEntity(__instance)) return true;
       if (!IsSunnyMode()) return true;
 
+      if (freeCapacity.Value > s_solarOutput.Value) freeCapacity = s_solarOutput;
       Percent percent = Percent.FromRatio(freeCapacity.Value, s_solarOutput.Value);
       Traverse traverse = Traverse.Create(__instance);
       // Marks the generator as having worked this tick, a flag the game's own GenerateAsMuchAs

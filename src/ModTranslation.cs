@@ -90,10 +90,8 @@ namespace MyPowerMOD
 
     private static string Unescape(string s)
     {
-      return s.Replace("\\\"", "\"")
-        .Replace("\\\\", "\\")
-        .Replace("\\n", "\n")
-        .Replace("\\t", "\t");
+      return Regex.Replace(s, "\\\\([\"\\\\nt])", m =>
+        m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
     }
   }
 }

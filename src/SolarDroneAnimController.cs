@@ -56,8 +56,8 @@ namespace MyPowerMOD
         else if (param.type == AnimatorControllerParameterType.Float)
         {
           // "Deploy" counts as a float only if it is not a trigger; a float drives both
-          // directions, 1 for deploy and 0 for retract.
-          if (param.name == "Blend" || param.name == "Deploy")
+          // directions, 1 for deploy and 0 for retract, and is not taken once triggers are found.
+          if (!_useTriggerParam && (param.name == "Blend" || param.name == "Deploy"))
           {
             _deployParam = param.name;
             _useFloatParam = true;

@@ -130,11 +130,21 @@ namespace UnityEngine
   /// <summary>The stand-in's bundle file is text naming one animator controller a line.</summary>
   public class AssetBundle : Object
   {
+    private static readonly HashSet<string> s_loadedPaths = new HashSet<string>();
+    private string m_path;
     private string[] m_assetNames;
 
+    /// <summary>As in the engine, a file that is loaded and not yet unloaded can't load again.</summary>
     public static AssetBundle LoadFromFile(string path)
     {
-      return File.Exists(path) ? new AssetBundle { m_assetNames = File.ReadAllLines(path) } : null;
+      if (!File.Exists(path) || !s_loadedPaths.Add(path)) return null;
+      return new AssetBundle { m_path = path, m_assetNames = File.ReadAllLines(path) };
+    }
+
+    /// <summary>Frees the file; the assets already loaded from it stay.</summary>
+    public void Unload(bool unloadAllLoadedObjects)
+    {
+      s_loadedPaths.Remove(m_path);
     }
 
     public string[] GetAllAssetNames()

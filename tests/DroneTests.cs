@@ -91,12 +91,20 @@ namespace MyPowerMOD.Tests
     }
 
     [Theory]
-    [InlineData("Blend", "float Blend = 1", "float Blend = 0")]
-    [InlineData(null, "state Deploy", "state Retract")]
-    public void PlaysByFloatElseByStateNames(string floatName, string deployed, string retracted)
+    [InlineData(true, "Blend", "trigger Deploy", "trigger Retract")]
+    [InlineData(false, "Blend", "float Blend = 1", "float Blend = 0")]
+    [InlineData(false, null, "state Deploy", "state Retract")]
+    public void PlaysByTriggersElseFloatElseStateNames(bool triggers, string floatName, string deployed, string retracted)
     {
       RuntimeAnimatorController controller = new RuntimeAnimatorController();
-      if (floatName != null)
+      if (triggers)
+        controller.parameters = new[]
+        {
+          Parameter("Deploy", AnimatorControllerParameterType.Trigger),
+          Parameter("Retract", AnimatorControllerParameterType.Trigger),
+          Parameter(floatName, AnimatorControllerParameterType.Float),
+        };
+      else if (floatName != null)
         controller.parameters = new[] { Parameter(floatName, AnimatorControllerParameterType.Float) };
       GameObject view = new GameObject("View");
       Animator animator = view.AddComponent<Animator>();

@@ -65,6 +65,9 @@ namespace MyPowerMOD.Tests
       Assert.True(Traverse.Create(generator).Field<bool>("m_workedLastTrick").Value);
       Assert.Equal(1, generator.AnimationStatesProvider.StepsCount);
       Assert.Equal(Percent.FromRatio(1, 4), generator.AnimationStatesProvider.LastSpeed);
+
+      Assert.Equal(HybridGeneratorData.SolarOutput, Game.Tick(generator, 0, freeCapacity: 300));
+      Assert.Equal(Percent.FromRatio(1, 1), generator.CurrentFuelUsage);
     }
 
     [Fact]
