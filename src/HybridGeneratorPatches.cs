@@ -7,7 +7,6 @@ using Mafi;
 using Mafi.Base.Prototypes.Machines.PowerGenerators;
 using Mafi.Core;
 using Mafi.Core.Entities;
-using Mafi.Core.Entities.Static;
 using Mafi.Core.Environment;
 using Mafi.Core.Prototypes;
 using Mafi.Unity.Entities;
@@ -46,7 +45,7 @@ namespace MyPowerMOD
 
     internal static bool IsTargetEntity(ElectricityGeneratorFromProduct entity)
     {
-      return entity != null && ((StaticEntityProto) entity.Prototype).Id == s_targetProtoId;
+      return entity != null && entity.Prototype.Id == s_targetProtoId;
     }
 
     /// <summary>
@@ -118,40 +117,37 @@ namespace MyPowerMOD
     /// </summary>
     internal static void ApplyPatches(Harmony harmony)
     {
-      MethodInfo methodInfo1 = AccessTools.Method(
-        typeof(ElectricityGeneratorFromProduct), "GetCurrentMaxGeneration", (Type[]) null, (Type[]) null);
-      if (methodInfo1 != null)
+      MethodInfo getMaxGenerationMethod = AccessTools.Method(
+        typeof(ElectricityGeneratorFromProduct), "GetCurrentMaxGeneration");
+      if (getMaxGenerationMethod != null)
       {
         HarmonyMethod harmonyMethod =
           new HarmonyMethod(typeof(HybridGeneratorPatches).GetMethod(
             nameof(Prefix_GetCurrentMaxGeneration), BindingFlags.Static | BindingFlags.NonPublic));
-        harmony.Patch(methodInfo1, harmonyMethod);
+        harmony.Patch(getMaxGenerationMethod, harmonyMethod);
       }
       else
         Log.Warning("[MyPowerMOD] Failed to find GetCurrentMaxGeneration method!");
 
-      MethodInfo methodInfo2 = AccessTools.Method(
-        typeof(ElectricityGeneratorFromProduct), "GenerateAsMuchAs", (Type[]) null, (Type[]) null);
-      if (methodInfo2 != null)
+      MethodInfo generateMethod = AccessTools.Method(
+        typeof(ElectricityGeneratorFromProduct), "GenerateAsMuchAs");
+      if (generateMethod != null)
       {
         HarmonyMethod harmonyMethod =
           new HarmonyMethod(typeof(HybridGeneratorPatches).GetMethod(
             nameof(Prefix_GenerateAsMuchAs), BindingFlags.Static | BindingFlags.NonPublic));
-        harmony.Patch(methodInfo2, harmonyMethod);
+        harmony.Patch(generateMethod, harmonyMethod);
       }
       else
         Log.Warning("[MyPowerMOD] Failed to find GenerateAsMuchAs method!");
 
-      MethodInfo methodInfo3 = AccessTools.Method(typeof(EntityMb), "Initialize", new System.Type[1]
-      {
-        typeof (IEntity)
-      });
-      if (methodInfo3 != null)
+      MethodInfo entityMbInitMethod = AccessTools.Method(typeof(EntityMb), "Initialize", new[] { typeof(IEntity) });
+      if (entityMbInitMethod != null)
       {
         HarmonyMethod harmonyMethod =
           new HarmonyMethod(typeof(HybridGeneratorPatches).GetMethod(
             nameof(Postfix_EntityMbInit), BindingFlags.Static | BindingFlags.NonPublic));
-        harmony.Patch(methodInfo3, postfix: harmonyMethod);
+        harmony.Patch(entityMbInitMethod, postfix: harmonyMethod);
       }
       else
         Log.Warning("[MyPowerMOD] Failed to find EntityMb.Initialize method!");
@@ -220,8 +216,8 @@ namespace MyPowerMOD
       if (staticEntityMb == null) return;
 
       IEntity entity = staticEntityMb.Entity;
-      ElectricityGeneratorFromProduct product = entity as ElectricityGeneratorFromProduct;
-      if (product == null || !IsTargetEntity(product)) return;
+      ElectricityGeneratorFromProduct generator = entity as ElectricityGeneratorFromProduct;
+      if (generator == null || !IsTargetEntity(generator)) return;
 
       Animator animator = __instance.GetComponent<Animator>();
       if (animator != null)
@@ -260,8 +256,8 @@ namespace MyPowerMOD
     {
       // The set entry is changed even when no controller exists yet, so that entity will not
       // animate until the weather flips again.
-      bool flag = s_solarModeEntities.Contains(entityId);
-      if (isSunny && !flag)
+      bool wasSunny = s_solarModeEntities.Contains(entityId);
+      if (isSunny && !wasSunny)
       {
         s_solarModeEntities.Add(entityId);
         if (EntityAnimControllers.TryGetValue(entityId, out var animController) && animController != null)
@@ -270,7 +266,7 @@ namespace MyPowerMOD
           catch (Exception ex) { Log.Warning("[MyPowerMOD] PlayDeploy error: " + ex.Message); }
         }
       }
-      else if (!isSunny && flag)
+      else if (!isSunny && wasSunny)
       {
         s_solarModeEntities.Remove(entityId);
         if (EntityAnimControllers.TryGetValue(entityId, out var animController) && animController != null)

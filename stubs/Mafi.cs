@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Mafi.Core;
 using Mafi.Core.Entities;
-using Mafi.Core.Entities.Static;
 using Mafi.Core.Prototypes;
 
 namespace Mafi
@@ -116,16 +115,6 @@ namespace Mafi.Core.Entities
   }
 }
 
-namespace Mafi.Core.Entities.Static
-{
-  public class StaticEntityProto : Proto
-  {
-    public StaticEntityProto(ID id) : base(id)
-    {
-    }
-  }
-}
-
 namespace Mafi.Core.Environment
 {
   public interface IWeatherManager
@@ -218,7 +207,7 @@ namespace Mafi.Core.Mods
 
 namespace Mafi.Base.Prototypes.Machines.PowerGenerators
 {
-  public class ElectricityGeneratorFromProductProto : StaticEntityProto
+  public class ElectricityGeneratorFromProductProto : Proto
   {
     public ElectricityGeneratorFromProductProto(ID id, string name, string description, Electricity outputElectricity)
       : base(id)
