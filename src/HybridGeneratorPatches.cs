@@ -68,14 +68,10 @@ namespace MyPowerMOD
       {
         // 方法1：扫描所有已加载的 RuntimeAnimatorController（原版游戏资源）
         RuntimeAnimatorController[] all = Resources.FindObjectsOfTypeAll<RuntimeAnimatorController>();
-        // The names string is built but never read; only the three exact names matter.
         if (all != null && all.Length > 0)
         {
-          string names = "";
           foreach (RuntimeAnimatorController rc in all)
           {
-            if (names != "") names += ", ";
-            names += rc.name;
             if (rc.name == "trigger mechanism Variant")
               s_cachedAnimController = rc;
             else if (rc.name == "DeployTrigger")
@@ -91,7 +87,6 @@ namespace MyPowerMOD
           AssetBundle bundle = AssetBundle.LoadFromFile(Path.Combine(ModRootPath, "AssetBundles", "power_towe_3701"));
           if (bundle != null)
           {
-            string[] assets = bundle.GetAllAssetNames();
             // 尝试多种名字
             s_cachedAnimController = bundle.LoadAsset<RuntimeAnimatorController>("trigger mechanism Variant");
             if (s_cachedAnimController == null)

@@ -147,11 +147,6 @@ namespace UnityEngine
       s_loadedPaths.Remove(m_path);
     }
 
-    public string[] GetAllAssetNames()
-    {
-      return m_assetNames;
-    }
-
     public T LoadAsset<T>(string name) where T : Object, new()
     {
       return m_assetNames.Contains(name) ? new T { name = name } : null;
