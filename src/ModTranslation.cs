@@ -4,7 +4,6 @@ using Mafi.Localization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System;
-using UnityEngine;
 
 namespace MyPowerMOD
 {
@@ -64,8 +63,7 @@ namespace MyPowerMOD
     /// </summary>
     public static string Get(string key)
     {
-      string result;
-      if (s_translations != null && s_translations.TryGetValue(key, out result))
+      if (s_translations != null && s_translations.TryGetValue(key, out string result))
         if (!string.IsNullOrEmpty(result)) return result;
       return key;
     }
@@ -78,9 +76,8 @@ namespace MyPowerMOD
     {
       Dictionary<string, string> keyValues = new Dictionary<string, string>();
       Regex regex = new Regex("\"((?:[^\"\\\\]|\\\\.)*)\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
-      foreach (object obj in regex.Matches(json))
+      foreach (Match match in regex.Matches(json))
       {
-        Match match = (Match) obj;
         string key = Unescape(match.Groups[1].Value);
         string value = Unescape(match.Groups[2].Value);
         keyValues[key] = value;

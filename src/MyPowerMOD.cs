@@ -28,7 +28,7 @@ namespace MyPowerMOD
     public MyPowerMOD(ModManifest manifest)
     {
       Manifest = manifest;
-      JsonConfig = new ModJsonConfig((IMod) this);
+      JsonConfig = new ModJsonConfig(this);
       ModTranslation.Initialize(Manifest.RootDirectoryPath);
     }
 
