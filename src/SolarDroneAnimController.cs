@@ -115,9 +115,8 @@ namespace MyPowerMOD
       if (!played)
       {
         _animator.Play("Deploy", 0, 0f);
-        played = true;
       }
-      if (played) _isDeployed = true;
+      _isDeployed = true;
     }
 
     public void PlayRetract()
@@ -161,9 +160,8 @@ namespace MyPowerMOD
       if (!played)
       {
         _animator.Play("Retract", 0, 0f);
-        played = true;
       }
-      if (played) _isDeployed = false;
+      _isDeployed = false;
     }
 
     public bool IsDeployed => _isDeployed;
